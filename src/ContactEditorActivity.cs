@@ -7,7 +7,6 @@ using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
 
-using MyStuff.Services;
 
 namespace MyStuff
 {

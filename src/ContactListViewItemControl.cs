@@ -84,12 +84,12 @@ namespace MyStuff
 
         /// <summary>
         /// A tap on the box is passed on as an item click at the contact's adapter position. There
-        /// is no parent AdapterView, so the parent is null and the id is -1.
+        /// is no parent AdapterView, so the parent is null and the id is AdapterView.InvalidRowId.
         /// </summary>
         private void _chkSelected_Click(object sender, EventArgs e)
         {
             int position = _adapter.GetContactPosition(_contactVM);
-            _listener.OnItemClick(null, this, position, -1);
+            _listener.OnItemClick(null, this, position, AdapterView.InvalidRowId);
         }
 
         #endregion

@@ -97,8 +97,8 @@ namespace MyStuff
             Dictionary<Contact.MatchRank, List<ContactViewModel>> matches = new Dictionary<Contact.MatchRank, List<ContactViewModel>>();
             foreach (var contact in _contacts)
                 {
-                // Matching uses the raw argument, not the trimmed upper-case _filterText.
-                var match = contact.Contact.Matches(filterText);
+                // Matching uses the cleaned _filterText, so extra spaces do not hide a contact.
+                var match = contact.Contact.Matches(_filterText);
                 if (match != Contact.MatchRank.None)
                     {
                     if (!matches.ContainsKey(match)) { matches.Add(match, new List<ContactViewModel>()); }
@@ -119,7 +119,7 @@ namespace MyStuff
                 }
 
             // With no filter, the rank order is replaced by name order.
-            if (string.IsNullOrEmpty(filterText))
+            if (string.IsNullOrEmpty(_filterText))
                 {
                 _filteredContacts = _filteredContacts.OrderBy(p => p.Contact.Name).ToList();
                 }

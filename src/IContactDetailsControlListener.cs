@@ -1,8 +1,6 @@
 using Android.Graphics;
 using Android.Runtime;
-using Android.Support.V7.Widget;
 using Android.Text;
-using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using MyStuff.Utility;

@@ -1,7 +1,6 @@
 using Android.Graphics;
 using Android.Net;
 using Android.Runtime;
-using Android.Support.V7.Widget;
 using Android.Telephony;
 using Android.Text;
 using Android.Views;

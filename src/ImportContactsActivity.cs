@@ -7,12 +7,10 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using Android.Provider;
-using Android.Accounts;
 using Android.Content;
 using Android.Database;
 using Android.Net;
 
-using MyStuff.Services;
 
 namespace MyStuff
 {

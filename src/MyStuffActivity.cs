@@ -188,13 +188,13 @@ namespace MyStuff
             var exFile = MyStuffApp.WriteErrorLogFile(ex);
 
             MessageBox mb = new MessageBox();
-            // The close handler only builds the send intent; it is never started.
             mb.OnMessageBoxClosed += (sender, mbResult) =>
                 {
                 var email = new Intent(Intent.ActionSend);
                 email.SetType("text/plain");
                 email.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + exFile));
                 email.PutExtra(Intent.ExtraSubject, "MyStuff Error Log File");
+                StartActivity(email);
                 };
 
             var filename = Path.GetFileName(exFile);

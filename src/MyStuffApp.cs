@@ -57,6 +57,7 @@ namespace MyStuff
             };
 
             AndroidEnvironment.UnhandledExceptionRaiser += HandleUncaughtException;
+            Java.Lang.Thread.DefaultUncaughtExceptionHandler = new Utility.UncaughtExceptionHandler(Java.Lang.Thread.DefaultUncaughtExceptionHandler);
         }
 
         /// <summary>

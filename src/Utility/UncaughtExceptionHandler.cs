@@ -1,6 +1,5 @@
 using Android.OS;
 using Java.Lang;
-using Java.Lang.Reflect;
 using System;
 using System.Collections.Generic;
 
