@@ -217,7 +217,7 @@ namespace Android.StandIn
             public int Count => _rows.Count;
             public bool MoveToNext() => ++_position < _rows.Count;
             public int GetColumnIndex(string columnName) => _columns.IndexOf(columnName);
-            public string GetString(int columnIndex) => Convert.ToString(At(columnIndex));
+            public string GetString(int columnIndex) => At(columnIndex) is object v ? Convert.ToString(v) : null;
             public int GetInt(int columnIndex) => Convert.ToInt32(At(columnIndex) ?? 0);
             public void Close() { }
 
