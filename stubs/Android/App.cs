@@ -55,14 +55,12 @@ namespace Android.App
         internal bool NoHistory => GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true;
         internal virtual string ShownTitle => Title;
 
-        public Intent Intent { get; private set; }
         public string Title { get; set; }
         public View CurrentFocus { get; internal set; }
         public MenuInflater MenuInflater { get; } = new MenuInflater();
 
-        internal void Attach(Intent intent, Activity caller, int requestCode)
+        internal void Attach(Activity caller, int requestCode)
         {
-            Intent = intent;
             Caller = caller;
             RequestCode = requestCode;
             Title = Device.ResolveString(GetType().GetCustomAttribute<ActivityAttribute>()?.Label);

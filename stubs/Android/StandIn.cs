@@ -24,6 +24,7 @@ namespace Android.StandIn
         private static readonly Dictionary<(string, string), int> Ids = new Dictionary<(string, string), int>();
         private static readonly Dictionary<int, string> Names = new Dictionary<int, string>();
         private static readonly DateTime Boot = DateTime.UtcNow;
+        private static Assembly AppAssembly;
         private static MainThread _main = new MainThread();
         private static int _depth;
 
@@ -70,8 +71,6 @@ namespace Android.StandIn
             Directory.CreateDirectory(FilesDir);
             AppAssembly = app;
         }
-
-        private static Assembly AppAssembly;
 
         /// <summary>Starts the app in a new process: its Application class, then its launcher activity.</summary>
         public static void Launch()
@@ -197,7 +196,7 @@ namespace Android.StandIn
         private static void Start(Intent intent, Activity caller, int requestCode)
         {
             var activity = (Activity)Activator.CreateInstance(intent.Component, true);
-            activity.Attach(intent, caller, requestCode);
+            activity.Attach(caller, requestCode);
             var top = TopActivity;
             if (top != null && top.NoHistory) { Stack.Remove(top); }
             Stack.Add(activity);

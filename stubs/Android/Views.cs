@@ -502,8 +502,6 @@ namespace Android.Support.Design.Widget
 
         public BottomNavigationView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
 
-        public IMenu Menu => _menu;
-
         /// <summary>Setting it asks the listener first and selects only on true.</summary>
         public int SelectedItemId
         {
@@ -543,7 +541,6 @@ namespace Android.Support.Design.Widget
 
         public TabLayout(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
 
-        public int TabCount => _tabs.Count;
         public int SelectedTabPosition => _tabs.IndexOf(_selected);
 
         public Tab NewTab() => new Tab(this);
@@ -581,7 +578,6 @@ namespace Android.Support.Design.Widget
 
             public Java.Lang.Object Tag { get; private set; }
             public string Text { get; private set; }
-            public int Position => _parent._tabs.IndexOf(this);
 
             public Tab SetTag(Java.Lang.Object tag) { Tag = tag; return this; }
             public Tab SetText(string text) { Text = text; return this; }

@@ -120,7 +120,7 @@ namespace MyStuff.Tests
         public static void Answer(string button)
         {
             Assert.True(Device.LatestDialog.IsShowing);
-            Click(new[] { -1, -2, -3 }.Select(Device.LatestDialog.GetButton).First(b => b?.Text == button));
+            Click(new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral }.Select(w => Device.LatestDialog.GetButton((int)w)).First(b => b?.Text == button));
         }
 
         public static ListView List(int id) => Find<ListView>(id);
