@@ -144,17 +144,19 @@ namespace MyStuff.Tests
             Click(List(listId).GetChildAt(Names(listId).IndexOf(name)).FindViewById<CheckBox>(Resource.Id.chkSelected));
         }
 
-        public static List<Contact> Stored()
+        public static List<Contact> Stored() =>
+            Read((svc, done) => { svc.GetContactsCompleted += (s, r) => done(r.Result); svc.GetContacts(); });
+
+        public static List<Contact> DeviceContacts() =>
+            Read((svc, done) => { svc.GetDeviceContactsCompleted += (s, r) => done(r.Result); svc.GetDeviceContacts(); });
+
+        private static List<Contact> Read(Action<MyStuffService, Action<List<Contact>>> call)
         {
-            var stored = new List<Contact>();
+            var contacts = new List<Contact>();
             var svc = new MyStuffService(Device.TopActivity, Device.FilesDir);
-            Device.RunOnMainThread(() =>
-            {
-                svc.GetContactsCompleted += (s, r) => stored.AddRange(r.Result);
-                svc.GetContacts();
-            });
+            Device.RunOnMainThread(() => call(svc, contacts.AddRange));
             Device.RunUntilIdle();
-            return stored;
+            return contacts;
         }
     }
 }

@@ -11,19 +11,6 @@ namespace MyStuff.Tests
 {
     public class PhoneContactsTests
     {
-        private static List<Contact> DeviceContacts()
-        {
-            var contacts = new List<Contact>();
-            var svc = new MyStuffService(Device.TopActivity, Device.FilesDir);
-            Device.RunOnMainThread(() =>
-            {
-                svc.GetDeviceContactsCompleted += (s, r) => contacts.AddRange(r.Result);
-                svc.GetDeviceContacts();
-            });
-            Device.RunUntilIdle();
-            return contacts;
-        }
-
         private static void OpenImport()
         {
             AddPhoneContact("Cy", false);
