@@ -287,7 +287,7 @@ namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
 
     [Flags]
     public enum ConfigChanges { Orientation = 128 }

@@ -34,7 +34,7 @@ namespace Android.Provider
 
     public static class ContactsContract
     {
-        private const string Base = "content://com.android.contacts/";
+        internal const string Base = "content://com.android.contacts/";
 
         /// <summary>The kind's words, e.g. "Work Mobile"; Custom gives the label passed in.</summary>
         private static string TypeLabel(Enum kind, string label) =>
@@ -117,7 +117,6 @@ namespace Android.StandIn
 
     internal sealed class ContactsProvider
     {
-        private const string Base = "content://com.android.contacts/";
         private readonly List<Row> _raw = new List<Row>();
         private readonly List<Row> _data = new List<Row>();
         private long _nextId = 1;
@@ -181,7 +180,7 @@ namespace Android.StandIn
             }
         }
 
-        private static string Table(Uri uri) => uri.ToString().Substring(Base.Length);
+        private static string Table(Uri uri) => uri.ToString().Substring(ContactsContract.Base.Length);
         private static string LookupKey(Row raw) => "0r" + raw["_id"];
         private IEnumerable<Row> Kind(string mimetype) => _data.Where(d => (string)d["mimetype"] == mimetype);
 

@@ -166,7 +166,7 @@ namespace Android.Net
 namespace Android.Speech.Tts
 {
     public enum OperationResult { Success = 0, Error = -1 }
-    public enum LanguageAvailableResult { Available = 0, CountryAvailable = 1, CountryVarAvailable = 2, MissingData = -1, NotSupported = -2 }
+    public enum LanguageAvailableResult { Available = 0 }
     public enum QueueMode { Flush = 0, Add = 1 }
 
     /// <summary>Has no voice: Speak prints the text.</summary>

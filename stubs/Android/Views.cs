@@ -49,9 +49,9 @@ namespace Android.Views.Animations
 
 namespace Android.Views.InputMethods
 {
-    public enum ShowFlags { Implicit = 1, Forced = 2 }
+    public enum ShowFlags { Implicit = 1 }
 
-    public enum ImeAction { None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+    public enum ImeAction { Done = 6 }
 
     /// <summary>There is no soft keyboard here.</summary>
     public class InputMethodManager : Java.Lang.Object
