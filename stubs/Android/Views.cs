@@ -63,19 +63,39 @@ namespace Android.Views.InputMethods
 
 namespace Android.Telephony
 {
-    /// <summary>Plain stand-in: leaves the number as it is typed.</summary>
+    /// <summary>Formats the number as it is typed for the device's region, with libphonenumber's
+    /// as-you-type formatter; a letter stops it, as on Android.</summary>
     public class PhoneNumberFormattingTextWatcher : Java.Lang.Object, ITextWatcher
     {
+        // The stand-in device's locale is en-US.
+        private const string Region = "US";
+        private bool _selfChange;
+
         public void BeforeTextChanged(Java.Lang.ICharSequence s, int start, int count, int after) { }
         public void OnTextChanged(Java.Lang.ICharSequence s, int start, int before, int count) { }
-        public void AfterTextChanged(IEditable s) { }
+
+        public void AfterTextChanged(IEditable s)
+        {
+            var text = s.ToString();
+            if (_selfChange || text.Any(char.IsLetter)) { return; }
+            var formatter = PhoneNumbers.PhoneNumberUtil.GetInstance().GetAsYouTypeFormatter(Region);
+            var formatted = "";
+            foreach (var c in text.Where(c => char.IsDigit(c) || c == '+')) { formatted = formatter.InputDigit(c); }
+            if (formatted == text) { return; }
+            _selfChange = true;
+            try { s.Replace(0, text.Length, formatted); }
+            finally { _selfChange = false; }
+        }
     }
 }
 
 namespace Android.Text
 {
     public interface INoCopySpan { }
-    public interface IEditable : Java.Lang.ICharSequence { }
+    public interface IEditable : Java.Lang.ICharSequence
+    {
+        IEditable Replace(int start, int end, string text);
+    }
 
     public interface ITextWatcher
     {
@@ -94,7 +114,18 @@ namespace Android.Text
 
     internal sealed class Editable : Java.Lang.Object, IEditable
     {
-        public Editable(string text) { Value = text; }
+        private readonly Widget.TextView _view;
+
+        public Editable(string text, Widget.TextView view = null) { Value = text; _view = view; }
+
+        /// <summary>Replaces the view's text too, its watchers running again.</summary>
+        public IEditable Replace(int start, int end, string text)
+        {
+            var old = (string)Value;
+            Value = old.Substring(0, start) + text + old.Substring(end);
+            if (_view != null) { _view.Text = (string)Value; }
+            return this;
+        }
     }
 }
 
@@ -275,7 +306,8 @@ namespace Android.Widget
                     _text = now;
                     foreach (var w in watchers) { w.OnTextChanged(new Editable(now), 0, old.Length, now.Length); }
                     TextChanged?.Invoke(this, new TextChangedEventArgs(new Editable(now), 0, old.Length, now.Length));
-                    foreach (var w in watchers) { w.AfterTextChanged(new Editable(now)); }
+                    var editable = new Editable(now, this);
+                    foreach (var w in watchers) { w.AfterTextChanged(editable); }
                 });
             }
         }

@@ -90,7 +90,7 @@ namespace MyStuff.Tests
 
             Type(Find<EditText>(Resource.Id.edit_name), "Dan");
             var phones = Find<LinearLayout>(Resource.Id.layout_phone_numbers);
-            Type(phones.GetChildAt(0).FindViewById<EditText>(Resource.Id.editItemText), "555 1");
+            Type(phones.GetChildAt(0).FindViewById<EditText>(Resource.Id.editItemText), "2125550101");
             phones.GetChildAt(0).FindViewById<Spinner>(Resource.Id.spinnerItemType).SetSelection((int)PhoneDataKind.Work);
             Type(phones.GetChildAt(1).FindViewById<EditText>(Resource.Id.editItemText), "555 2");
             Type(Find<LinearLayout>(Resource.Id.layout_email_addresses).GetChildAt(0).FindViewById<EditText>(Resource.Id.editItemText), "dan@example.com");
@@ -101,8 +101,13 @@ namespace MyStuff.Tests
             Assert.Equal(new[] { "Dan" }, Names(Resource.Id.listview_contacts));
             var dan = Stored().Single();
             Assert.True(dan.IsFavorite);
-            Assert.Equal(new[] { (PhoneDataKind.Work, "555 1"), (PhoneDataKind.Mobile, "555 2") }, dan.PhoneNumbers.Select(p => (p.Type, p.Number)));
+            Assert.Equal(new[] { (PhoneDataKind.Work, "(212) 555-0101"), (PhoneDataKind.Mobile, "555-2") }, dan.PhoneNumbers.Select(p => (p.Type, p.Number)));
             Assert.Equal((EmailDataKind.Home, "dan@example.com"), (dan.EmailAddresses.Single().Type, dan.EmailAddresses.Single().Email));
+
+            TapRow(Resource.Id.listview_contacts, "Dan");
+            Assert.Equal("(212) 555-0101", DetailsRow(0).FindViewById<TextView>(Resource.Id.lblPhoneEmail).Text);
+            Click(DetailsRow(0).FindViewById<View>(Resource.Id.layoutRoot));
+            Assert.Equal("android.intent.action.DIAL tel:(212) 555-0101", Device.StartedIntents.Last().ToString());
         }
 
         [Fact]
