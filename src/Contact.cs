@@ -199,8 +199,8 @@ namespace MyStuff
         return MatchRank.NameContains;
       }
 
-      // Each number is tested for both prefix and contains before the next, so a later number that
-      // starts with the filter can lose to an earlier one that only contains it.
+      // A number or email starting with the filter beats an earlier one that only contains it.
+      var rank = MatchRank.None;
       foreach (var phoneNumber in PhoneNumbers)
       {
         var number = phoneNumber.Number.ToUpper();
@@ -212,8 +212,13 @@ namespace MyStuff
 
         if (number.Contains(filter))
         {
-          return MatchRank.PhoneContains;
+          rank = MatchRank.PhoneContains;
         }
+      }
+
+      if (rank != MatchRank.None)
+      {
+        return rank;
       }
 
       foreach (var emailAddress in EmailAddresses)
@@ -227,11 +232,11 @@ namespace MyStuff
 
         if (email.Contains(filter))
         {
-          return MatchRank.EmailContains;
+          rank = MatchRank.EmailContains;
         }
       }
 
-      return MatchRank.None;
+      return rank;
     }
   }
 }

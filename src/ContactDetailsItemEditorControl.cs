@@ -152,7 +152,7 @@ namespace MyStuff
 
             _editItemText.Hint = "Email";
             _editItemText.Text = emailAddress.Email;
-            _editItemText.InputType = InputTypes.TextVariationEmailAddress;
+            _editItemText.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
             _editItemText.AddTextChangedListener(new EditTextWatcher(_editItemText, this, _listener));
             _editItemText_FocusChange(_editItemText, new View.FocusChangeEventArgs(false));
 

@@ -54,24 +54,24 @@ namespace MyStuff
             if (_tts != null)
                 {
                 // Unlisted language names fall back to US English.
-                Locale locale = new Locale("en-US");
+                Locale locale = new Locale("en", "US");
 
                 switch (language)
                     {
                     case "French":
-                        locale = new Locale("fr-FR");
+                        locale = new Locale("fr", "FR");
                         break;
                     case "German":
-                        locale = new Locale("de-DE");
+                        locale = new Locale("de", "DE");
                         break;
                     case "Italian":
-                        locale = new Locale("it-IT");
+                        locale = new Locale("it", "IT");
                         break;
                     }
 
-                // Only an exact Available result switches language; otherwise the engine keeps its
-                // current language and still speaks the text.
-                if (_tts.IsLanguageAvailable(locale) == LanguageAvailableResult.Available)
+                // Any available result (language, country or variant) switches language; otherwise
+                // the engine keeps its current language and still speaks the text.
+                if (_tts.IsLanguageAvailable(locale) >= LanguageAvailableResult.Available)
                     {
                     _tts.SetLanguage(locale);
                     }

@@ -38,7 +38,7 @@ namespace MyStuff.Utility
                 var file = System.IO.Path.Combine(path, $"FlightlyError_{System.DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.txt");
 
                 var deviceInfo = string.Empty;
-                deviceInfo += "OS version: " + Build.VERSION.Codename + "\n";
+                deviceInfo += "OS version: " + Build.VERSION.Release + "\n";
                 deviceInfo += "API level: " + Build.VERSION.SdkInt.ToString() + "\n";
                 deviceInfo += "Manufacturer: " + Build.Manufacturer + "\n";
                 deviceInfo += "Device: " + Build.Device + "\n";

@@ -119,6 +119,6 @@ namespace Java.Util
 {
     public class Locale : Java.Lang.Object
     {
-        public Locale(string language) { Value = language; }
+        public Locale(string language, string country) { Value = language + "_" + country; }
     }
 }

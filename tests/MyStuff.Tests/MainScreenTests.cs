@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Provider;
 using Android.StandIn;
 using Android.Support.Design.Widget;
+using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Xunit;
@@ -93,7 +94,9 @@ namespace MyStuff.Tests
             Type(phones.GetChildAt(0).FindViewById<EditText>(Resource.Id.editItemText), "2125550101");
             phones.GetChildAt(0).FindViewById<Spinner>(Resource.Id.spinnerItemType).SetSelection((int)PhoneDataKind.Work);
             Type(phones.GetChildAt(1).FindViewById<EditText>(Resource.Id.editItemText), "555 2");
-            Type(Find<LinearLayout>(Resource.Id.layout_email_addresses).GetChildAt(0).FindViewById<EditText>(Resource.Id.editItemText), "dan@example.com");
+            var email = Find<LinearLayout>(Resource.Id.layout_email_addresses).GetChildAt(0).FindViewById<EditText>(Resource.Id.editItemText);
+            Assert.Equal(InputTypes.ClassText | InputTypes.TextVariationEmailAddress, email.InputType);
+            Type(email, "dan@example.com");
             Phone.Menu(Resource.Id.action_save);
 
             Assert.Equal("Dan added", Device.Toasts.Last());

@@ -17,7 +17,8 @@ namespace MyStuff.Tests
             Assert.Equal(Contact.MatchRank.NameStartsWith, c.Matches(null));
             Assert.Equal(Contact.MatchRank.NameStartsWith, c.Matches("ann"));
             Assert.Equal(Contact.MatchRank.NameContains, c.Matches("LEE"));
-            Assert.Equal(Contact.MatchRank.PhoneContains, c.Matches("455"));
+            Assert.Equal(Contact.MatchRank.PhoneContains, c.Matches("55"));
+            Assert.Equal(Contact.MatchRank.PhoneStartsWith, c.Matches("455"));
             Assert.Equal(Contact.MatchRank.PhoneStartsWith, c.Matches("04"));
             Assert.Equal(Contact.MatchRank.EmailStartsWith, c.Matches("lee@"));
             Assert.Equal(Contact.MatchRank.EmailContains, c.Matches("work"));
