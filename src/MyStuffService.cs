@@ -340,11 +340,11 @@ namespace MyStuff
                     if (hasPhoneNumbers)
                     {
                         var phone = _activity.ContentResolver.Query(Contacts.CommonDataKinds.Phone.ContentUri, null, 
-                            ContactsContract.CommonDataKinds.ICommonDataKindsColumns.InterfaceConsts.ContactId + " = ?", new []{contactId}, null);
+                            ContactsContract.CommonDataKinds.Phone.InterfaceConsts.ContactId + " = ?", new []{contactId}, null);
                         while (phone.MoveToNext())
                         {
-                            var phoneNo = phone.GetString(phone.GetColumnIndex(Contacts.CommonDataKinds.ThePhone.InterfaceConsts.Data));
-                            var phoneType = (PhoneDataKind)phone.GetInt(phone.GetColumnIndex(Contacts.CommonDataKinds.ThePhone.InterfaceConsts.Type));
+                            var phoneNo = phone.GetString(phone.GetColumnIndex(Contacts.CommonDataKinds.Phone.InterfaceConsts.Data));
+                            var phoneType = (PhoneDataKind)phone.GetInt(phone.GetColumnIndex(Contacts.CommonDataKinds.Phone.InterfaceConsts.Type));
 
                             // The same number can come from several linked raw contacts, so an
                             // exact type and number duplicate is added only once.
@@ -357,11 +357,11 @@ namespace MyStuff
                     var emailAddresses = new List<EmailAddress>();
 
                     var email = _activity.ContentResolver.Query(Contacts.CommonDataKinds.Email.ContentUri, null,
-                        Contacts.CommonDataKinds.ICommonDataKindsColumns.InterfaceConsts.ContactId + " = ?", new[] { contactId }, null);
+                        Contacts.CommonDataKinds.Email.InterfaceConsts.ContactId + " = ?", new[] { contactId }, null);
                     while (email.MoveToNext())
                     {
-                        var e = email.GetString(email.GetColumnIndex(Contacts.CommonDataKinds.TheEmail.InterfaceConsts.Data));
-                        var emailType = (EmailDataKind)email.GetInt(email.GetColumnIndex(Contacts.CommonDataKinds.TheEmail.InterfaceConsts.Type));
+                        var e = email.GetString(email.GetColumnIndex(Contacts.CommonDataKinds.Email.InterfaceConsts.Data));
+                        var emailType = (EmailDataKind)email.GetInt(email.GetColumnIndex(Contacts.CommonDataKinds.Email.InterfaceConsts.Type));
                         
                         // Unlike phone numbers, email addresses are not deduplicated.
                         emailAddresses.Add(new EmailAddress(emailType, e)); 

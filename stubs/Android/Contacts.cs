@@ -71,11 +71,6 @@ namespace Android.Provider
 
         public static class CommonDataKinds
         {
-            public static class ICommonDataKindsColumns
-            {
-                public static class InterfaceConsts { public const string ContactId = "contact_id"; }
-            }
-
             public static class StructuredName
             {
                 public const string ContentItemType = "vnd.android.cursor.item/name";
@@ -87,12 +82,11 @@ namespace Android.Provider
                 public const string ContentItemType = "vnd.android.cursor.item/phone_v2";
                 public static Uri ContentUri { get; } = Uri.Parse(Base + "data/phones");
                 public static string GetTypeLabel(Content.Res.Resources res, PhoneDataKind type, string label) => TypeLabel(type, label);
-                public static class InterfaceConsts { public const string Number = "data1"; public const string Type = "data2"; }
-            }
-
-            public static class ThePhone
-            {
-                public static class InterfaceConsts { public const string Data = "data1"; public const string Type = "data2"; }
+                public static class InterfaceConsts
+                {
+                    public const string Number = "data1"; public const string Data = "data1"; public const string Type = "data2";
+                    public const string ContactId = "contact_id";
+                }
             }
 
             public static class Email
@@ -100,12 +94,7 @@ namespace Android.Provider
                 public const string ContentItemType = "vnd.android.cursor.item/email_v2";
                 public static Uri ContentUri { get; } = Uri.Parse(Base + "data/emails");
                 public static string GetTypeLabel(Content.Res.Resources res, EmailDataKind type, string label) => TypeLabel(type, label);
-                public static class InterfaceConsts { public const string Data = "data1"; public const string Type = "data2"; }
-            }
-
-            public static class TheEmail
-            {
-                public static class InterfaceConsts { public const string Data = "data1"; public const string Type = "data2"; }
+                public static class InterfaceConsts { public const string Data = "data1"; public const string Type = "data2"; public const string ContactId = "contact_id"; }
             }
         }
     }
