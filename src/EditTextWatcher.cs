@@ -1,8 +1,5 @@
-using System;
-using Android.Runtime;
 using Android.Text;
 using Android.Widget;
-using Java.Interop;
 
 namespace MyStuff
 {
@@ -10,7 +7,7 @@ namespace MyStuff
     /// Reports only the change between empty and non-empty text. Edits that leave the field
     /// non-empty raise no callback.
     /// </summary>
-    internal class EditTextWatcher : Java.Lang.Object, ITextWatcher, INoCopySpan, IJavaObject, IDisposable, IJavaPeerable
+    internal class EditTextWatcher : Java.Lang.Object, ITextWatcher
     {
         private IContactDetailsItemEditorControlListener _listener;
         private EditText _editText;

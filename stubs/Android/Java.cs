@@ -2,15 +2,8 @@
 // Android.Runtime). Not Xamarin's code: a plain replacement written from the app's calls.
 using System;
 
-namespace Java.Interop
-{
-    public interface IJavaPeerable { }
-}
-
 namespace Android.Runtime
 {
-    public interface IJavaObject { }
-
     public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -51,15 +44,12 @@ namespace Android.Runtime
 
 namespace Java.Lang
 {
-    public class Object : Android.Runtime.IJavaObject, Java.Interop.IJavaPeerable, IDisposable
+    public class Object
     {
         internal object Value;
 
         public Object() { }
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
-
-        public IntPtr Handle => IntPtr.Zero;
-        public void Dispose() { }
 
         public static implicit operator Object(string value) => value == null ? null : new Object { Value = value };
         public static implicit operator Object(int value) => new Integer(value);

@@ -91,7 +91,6 @@ namespace Android.Telephony
 
 namespace Android.Text
 {
-    public interface INoCopySpan { }
     public interface IEditable : Java.Lang.ICharSequence
     {
         IEditable Replace(int start, int end, string text);
