@@ -118,7 +118,7 @@ namespace MyStuff
             // for that kind, so the entry's Id is the numeric kind.
             foreach (PhoneDataKind kind in Enum.GetValues(typeof(PhoneDataKind)))
             {
-                string label = (string)ContactsContract.CommonDataKinds.Phone.GetTypeLabel(Context.Resources, kind, string.Empty);
+                string label = ContactsContract.CommonDataKinds.Phone.GetTypeLabel(Context.Resources, kind, string.Empty);
                 items.Add(new IdName((int)kind, label));
             }
 
@@ -159,7 +159,7 @@ namespace MyStuff
             List<IdName> items = new List<IdName>();
             foreach (EmailDataKind kind in Enum.GetValues(typeof(EmailDataKind)))
             {
-                string label = (string)ContactsContract.CommonDataKinds.Email.GetTypeLabel(Context.Resources, kind, string.Empty);
+                string label = ContactsContract.CommonDataKinds.Email.GetTypeLabel(Context.Resources, kind, string.Empty);
                 items.Add(new IdName((int)kind, label));
             }
 

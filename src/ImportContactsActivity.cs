@@ -117,7 +117,7 @@ namespace MyStuff
 
             // The adapter row id tells a tap on the row (InvalidRowId) apart from a tap on the
             // contact's icon.
-            if (id == (long)AdapterView.InvalidRowId)
+            if (id == AdapterView.InvalidRowId)
             {
                 //
                 // The user tapped on the item. Toggle selection.
