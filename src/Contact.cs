@@ -83,9 +83,7 @@ namespace MyStuff
       {
         var signature = br.ReadString();
 
-        // Compared against a literal rather than Signature; both must stay equal or every stored
-        // contact fails to load.
-        if (signature.Equals("c") == false)
+        if (signature.Equals(Signature) == false)
         {
           throw new Exception("An invalid contact signature was detected.");
         }
@@ -94,7 +92,7 @@ namespace MyStuff
 
         // Any version up to 1 is accepted, including zero and negatives; a newer file is rejected
         // rather than misread.
-        if (version > 1)
+        if (version > Version)
         {
           throw new Exception("An unsupported contact version was detected.");
         }

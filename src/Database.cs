@@ -223,7 +223,7 @@ namespace MyStuff
 
             var version = br.ReadInt32();
 
-            if (version > 1)
+            if (version > Version)
             {
               throw new Exception("An unsupported database version was detected.");
             }

@@ -45,7 +45,7 @@ namespace MyStuff
         var version = br.ReadInt32();
 
         // Versions up to 1 are read; newer ones are rejected rather than misread.
-        if (version > 1)
+        if (version > Version)
         {
           throw new Exception("An unsupported email address version was detected.");
         }

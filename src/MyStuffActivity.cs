@@ -83,7 +83,7 @@ namespace MyStuff
 
         protected void HideKeyboard()
             {
-            InputMethodManager inputMethodManager = GetSystemService("input_method") as InputMethodManager;
+            InputMethodManager inputMethodManager = GetSystemService(Context.InputMethodService) as InputMethodManager;
 
             View view = CurrentFocus;
             if (view == null)
@@ -136,7 +136,7 @@ namespace MyStuff
                     break;
 
                 case StatusMessageType.Failure:
-                    textStatus.SetBackgroundColor(Color.ParseColor("#E0462D"));
+                    textStatus.SetBackgroundColor(ColorHelper.Red);
                     textStatus.SetTextColor(Color.White);
                     break;
                 }
