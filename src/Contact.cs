@@ -67,9 +67,7 @@ namespace MyStuff
 
     public static Contact Create()
     {
-      var c = new Contact();
-
-      return c;
+      return new Contact();
     }
 
     public Contact Clone()
@@ -116,18 +114,15 @@ namespace MyStuff
         }
 
         var emailAddresses = new List<EmailAddress>();
-        // The counter is reused for email addresses; the field order here must match Write
-        // exactly.
-        phoneCount = br.ReadInt32();
+        // The field order here must match Write exactly.
+        var emailCount = br.ReadInt32();
 
-        for (var i = 0; i < phoneCount; i++)
+        for (var i = 0; i < emailCount; i++)
         {
           emailAddresses.Add(EmailAddress.Read(br));
         }
 
-        var c = new Contact(contactId, deviceContactId, name, phoneNumbers, emailAddresses, isFavorite);
-
-        return c;
+        return new Contact(contactId, deviceContactId, name, phoneNumbers, emailAddresses, isFavorite);
       }
       catch (Exception e)
       {

@@ -54,9 +54,7 @@ namespace MyStuff
         var emailType = (EmailDataKind)br.ReadInt32();
         var email = br.ReadString();
 
-        var ea = new EmailAddress(emailType, email);
-
-        return ea;
+        return new EmailAddress(emailType, email);
       }
       catch (Exception e)
       {

@@ -229,8 +229,7 @@ namespace MyStuff
                 var response = new MyStuffServiceResponse<int>();
                 try
                 {
-                    var numDeleted = Database.DeleteContacts(ids);
-                    response.Result = numDeleted;
+                    response.Result = Database.DeleteContacts(ids);
                 }
                 catch (Exception ex) { response.SetException(ex); }
                 e.Result = response;

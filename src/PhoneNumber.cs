@@ -62,9 +62,7 @@ namespace MyStuff
         var numberType = (PhoneDataKind)br.ReadInt32();
         var number = br.ReadString();
 
-        var pn = new PhoneNumber(numberType, number);
-
-        return pn;
+        return new PhoneNumber(numberType, number);
       }
       catch (Exception e)
       {
